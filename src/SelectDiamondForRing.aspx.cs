@@ -328,7 +328,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 cmbClarityMax.DataSource = dtClarity;
                 cmbClarityMax.DataBind();
 
-                cmbClarityMax.SelectedIndex = cmbClarityMax.Items.Count;
+                cmbClarityMax.SelectedIndex = cmbClarityMax.Items.Count - 1;
 
                 if (strCertOverride == "")
                 {
