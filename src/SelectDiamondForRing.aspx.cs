@@ -1113,10 +1113,8 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         {
             qq1.Tables[0].DefaultView.RowFilter = "txtFluorescence IN ('" + strFlu.Replace(",", "','") + "')";
             DataTable dt1 = qq1.Tables[0].DefaultView.ToTable();
-            DataTable dt2 = qq1.Tables[0].DefaultView.ToTable();
 
             DataTable dt = dt1;
-            dt.Merge(dt2);
             dt.DefaultView.Sort = "InventoryOrder," + strOrderBy;
             dt = dt.DefaultView.ToTable();
 
