@@ -160,7 +160,7 @@
                                                                 <asp:ListItem Value="73">I</asp:ListItem>
                                                                 <asp:ListItem Value="74">J</asp:ListItem>
                                                                 <asp:ListItem Value="75">K</asp:ListItem>
-                                                                <asp:ListItem Value="76">Fancy</asp:ListItem>
+                                                                <asp:ListItem Value="76" Selected="True">Fancy</asp:ListItem>
                                                             </asp:DropDownList>
                                                             <asp:DropDownList ID="cmbClarityMin" runat="server" onchange="setClarityMin(this);" CssClass="style10" Height="20px" Width="55px">
                                                             </asp:DropDownList>

@@ -24,6 +24,7 @@ public class PageTests
         Assert.Equal(grades, page.Options("cmbClarityMin"));
         Assert.Equal(grades, page.Options("cmbClarityMax"));
         Assert.Matches("<select name=\"cmbClarityMax\"[^$]*?<option selected=\"selected\" value=\"12\">I3</option>", page.Html);
+        Assert.Matches("<select name=\"cmbColorMax\"[^$]*?<option selected=\"selected\" value=\"76\">Fancy</option>", page.Html);
         Assert.Equal(new[] { "All", "AGS", "EGL", "EGL USA", "GIA", "IGI", "None" }, page.Options("cmbCertificate"));
         Assert.Contains("IsSideStones=false;", page.Html);
         Assert.Contains("Shape='Round';", page.Html);
