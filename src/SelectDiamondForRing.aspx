@@ -264,11 +264,21 @@
 		</table>
         		
 	</form>
-<%= hdnSelectedSides.ClientID %>
-<%= hdnSelectedSides.ClientID %>
-<%= hdnSelectedSides.ClientID %>").value = document.getElementById("<%= hdnSelectedSides.ClientID %>
-<%= CenterStoneRowCount %>';
+<script type="text/javascript">
+	// The chosen stone (validateRadio in SelectDiamond.js) goes into the hidden field that the select and cart buttons post.
+	function setSelectedSides(id)
+	{
+	    document.getElementById("<%= hdnSelectedSides.ClientID %>").value = id;
+	}
+
+	if ('<%= SelectedCenterStone %>' == '')
+	{
+	    totalRows = '<%= CenterStoneRowCount %>';
 	}
 	else
 	{
-	    totalRows = '<%= SideStoneRowCount %>
+	    totalRows = '<%= SideStoneRowCount %>';
+	}
+</script>
+</body>
+</html>
