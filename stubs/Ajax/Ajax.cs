@@ -19,7 +19,6 @@ namespace Ajax
     public enum HttpSessionStateRequirement
     {
         None,
-        Read,
         ReadWrite
     }
 
@@ -86,15 +85,11 @@ namespace Ajax
             {
                 throw new HttpException(404, "No such Ajax method");
             }
-            switch (attribute.RequireSessionState)
+            if (attribute.RequireSessionState == HttpSessionStateRequirement.ReadWrite)
             {
-                case HttpSessionStateRequirement.ReadWrite:
-                    return new AjaxSessionHandler(type, method);
-                case HttpSessionStateRequirement.Read:
-                    return new AjaxReadOnlySessionHandler(type, method);
-                default:
-                    return new AjaxHandler(type, method);
+                return new AjaxSessionHandler(type, method);
             }
+            return new AjaxHandler(type, method);
         }
 
         public void ReleaseHandler(IHttpHandler handler)
@@ -200,13 +195,6 @@ namespace Ajax
     public class AjaxSessionHandler : AjaxHandler, IRequiresSessionState
     {
         public AjaxSessionHandler(Type type, MethodInfo method) : base(type, method)
-        {
-        }
-    }
-
-    public class AjaxReadOnlySessionHandler : AjaxHandler, IReadOnlySessionState
-    {
-        public AjaxReadOnlySessionHandler(Type type, MethodInfo method) : base(type, method)
         {
         }
     }
