@@ -8,7 +8,7 @@ ROOT=$PWD
 RUN=$ROOT/.run
 PORT=${PORT:-8080}
 SQLPORT=$(grep -o 'Server=127.0.0.1,[0-9]*' src/web.config | cut -d, -f2)
-POSTGRES="Host=127.0.0.1;Username=elmebex;Password=elmebex;Database=elmebex"
+POSTGRES="Host=127.0.0.1;Username=ringbuilder;Password=ringbuilder;Database=ringbuilder"
 PIDS=()
 
 install() {
@@ -30,11 +30,11 @@ build() {
 
 database() {
     pg_ctlcluster 15 main start 2>/dev/null || true
-    runuser -u postgres -- psql -qc "DO \$\$ BEGIN CREATE ROLE elmebex LOGIN PASSWORD 'elmebex'; EXCEPTION WHEN duplicate_object THEN END \$\$"
-    runuser -u postgres -- psql -qc "DROP DATABASE IF EXISTS elmebex WITH (FORCE)" -c "CREATE DATABASE elmebex OWNER elmebex"
+    runuser -u postgres -- psql -qc "DO \$\$ BEGIN CREATE ROLE ringbuilder LOGIN PASSWORD 'ringbuilder'; EXCEPTION WHEN duplicate_object THEN END \$\$"
+    runuser -u postgres -- psql -qc "DROP DATABASE IF EXISTS ringbuilder WITH (FORCE)" -c "CREATE DATABASE ringbuilder OWNER ringbuilder"
     local files=(-f stubs/SqlServer/setup.sql -f db/schema.sql)
     [ -n "${1:-}" ] && files+=(-f "$1")
-    PGPASSWORD=elmebex psql -h 127.0.0.1 -U elmebex -d elmebex -v ON_ERROR_STOP=1 -q "${files[@]}"
+    PGPASSWORD=ringbuilder psql -h 127.0.0.1 -U ringbuilder -d ringbuilder -v ON_ERROR_STOP=1 -q "${files[@]}"
 }
 
 stop() {

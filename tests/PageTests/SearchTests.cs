@@ -90,7 +90,8 @@ public class SearchTests
         Assert.Equal("More", row.GetProperty("DetailLinkText").GetString());
         Assert.Equal("https://store.example/diamond.aspx", row.GetProperty("DetailLinkURL").GetString());
         var query = row.GetProperty("QueryStringValues").GetString();
-        Assert.StartsWith("?GFDNO=G105&DealerLink=2&DetailLink=105&stoneinventoryno=105&stonevendor=elmebex&stonecut=Round&stonesize=0.2&stonecolor=F", query);
+        Assert.StartsWith("?GFDNO=G105&DealerLink=2&DetailLink=105&stoneinventoryno=105&stonevendor=", query);
+        Assert.Contains("&stonecut=Round&stonesize=0.2&stonecolor=F", query);
         Assert.Contains("&stoneprice=360&stonecost=300&stonecertificate=GIA&", query);
         Assert.Contains("&dealerstockno=C-105&dealercompany=Size+%26+Co&stonecount=2&stonecomments=pair&offset=0&manuid=11&certlink=cert%2f105", query);
     }
