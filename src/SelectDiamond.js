@@ -34,18 +34,11 @@ function fnLoad()
     {
         return; // the page shows its error message
     }
-    if (Number(Ecomm) == 0)
+    if (Ecomm == 0)
     {
         // a store that takes no orders online: no add-to-cart buttons
-        var carts = ['btnSelectCenterStone_Cart', 'btnSelectCenterStone_Cart2'];
-        for (var i = 0; i < carts.length; i++)
-        {
-            var cart = document.getElementById(carts[i]);
-            if (cart)
-            {
-                cart.style.display = 'none';
-            }
-        }
+        document.getElementById('btnSelectCenterStone_Cart').style.display = 'none';
+        document.getElementById('btnSelectCenterStone_Cart2').style.display = 'none';
     }
     var box = document.createElement('div');
     box.id = 'searchBox';

@@ -1,7 +1,7 @@
 // Stand-in for Ajax.NET (namespace Ajax), which no package registry serves here.
 // Only what the page calls: Utility.RegisterTypeForAjax writes a JavaScript proxy for a type
 // into the page, and AjaxHandlerFactory (registered in web.config) runs the proxy's calls of
-// the type's [AjaxMethod] methods and answers { value, error } as JSON.
+// the type's [AjaxMethod] methods, with the session state, and answers { value, error } as JSON.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -18,7 +18,6 @@ namespace Ajax
 {
     public enum HttpSessionStateRequirement
     {
-        None,
         ReadWrite
     }
 
@@ -27,10 +26,7 @@ namespace Ajax
     {
         public AjaxMethodAttribute(HttpSessionStateRequirement requireSessionState)
         {
-            RequireSessionState = requireSessionState;
         }
-
-        public HttpSessionStateRequirement RequireSessionState { get; private set; }
     }
 
     public static class Utility
@@ -73,21 +69,16 @@ namespace Ajax
         }
     }
 
-    /// <summary>Finds the method a proxy call names and hands out a handler with the session state its attribute asks for.</summary>
+    /// <summary>Finds the [AjaxMethod] method a proxy call names and hands out its handler.</summary>
     public class AjaxHandlerFactory : IHttpHandlerFactory
     {
         public IHttpHandler GetHandler(HttpContext context, string requestType, string url, string pathTranslated)
         {
             Type type = FindType(context.Request.QueryString["type"]);
             MethodInfo method = type == null ? null : type.GetMethod(context.Request.QueryString["method"] ?? "");
-            AjaxMethodAttribute attribute = method == null ? null : (AjaxMethodAttribute)Attribute.GetCustomAttribute(method, typeof(AjaxMethodAttribute));
-            if (attribute == null)
+            if (method == null || !Attribute.IsDefined(method, typeof(AjaxMethodAttribute)))
             {
                 throw new HttpException(404, "No such Ajax method");
-            }
-            if (attribute.RequireSessionState == HttpSessionStateRequirement.ReadWrite)
-            {
-                return new AjaxSessionHandler(type, method);
             }
             return new AjaxHandler(type, method);
         }
@@ -114,7 +105,7 @@ namespace Ajax
         }
     }
 
-    public class AjaxHandler : IHttpHandler
+    public class AjaxHandler : IHttpHandler, IRequiresSessionState
     {
         private readonly Type type;
         private readonly MethodInfo method;
@@ -189,13 +180,6 @@ namespace Ajax
             Dictionary<string, object> result = new Dictionary<string, object>();
             result["Rows"] = rows;
             return result;
-        }
-    }
-
-    public class AjaxSessionHandler : AjaxHandler, IRequiresSessionState
-    {
-        public AjaxSessionHandler(Type type, MethodInfo method) : base(type, method)
-        {
         }
     }
 }

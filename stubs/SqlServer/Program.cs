@@ -23,7 +23,7 @@ class TdsSession(TcpClient client, string postgres)
 {
     const int PacketSize = 4096;
     const byte TabularResult = 0x04;
-    const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
+    const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     readonly NetworkStream stream = client.GetStream();
@@ -41,7 +41,6 @@ class TdsSession(TcpClient client, string postgres)
                     case 0x10: Send(Login()); break;
                     case 0x01: Send(Batch(body)); break;
                     case 0x03: Send(Rpc(body)); break;
-                    case 0x06: Send(Done(0xFD, DoneAttention, 0)); break;
                 }
             }
         }
@@ -184,7 +183,7 @@ class TdsSession(TcpClient client, string postgres)
     // Values go as text of the type "unknown", so PostgreSQL gives each the type its place asks for.
     static NpgsqlParameter Parameter(string name, object? value) => new(name, NpgsqlDbType.Unknown)
     {
-        Value = value == null ? DBNull.Value : value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture)!
+        Value = value == null ? DBNull.Value : Convert.ToString(value, CultureInfo.InvariantCulture)!
     };
 
     byte[] Execute(string sql, List<NpgsqlParameter> parameters, bool rpc)
@@ -243,13 +242,6 @@ class TdsSession(TcpClient client, string postgres)
         }
         return w.ToArray();
     }
-
-    static byte[] Done(byte token, ushort status, long rows)
-    {
-        var w = new TokenWriter();
-        w.Done(token, status, rows);
-        return w.ToArray();
-    }
 }
 
 class TdsReader(byte[] data, int position)
@@ -260,7 +252,7 @@ class TdsReader(byte[] data, int position)
     public byte[] Take(int n) { var v = data.AsSpan(position, n).ToArray(); position += n; return v; }
     public string Chars(int n) => Encoding.Unicode.GetString(Take(n * 2));
 
-    // A parameter's TYPE_INFO and value: the types SqlClient sends for string, int, long, double, float and bool.
+    // A parameter's TYPE_INFO and value: the types SqlClient sends for the page's string, int and double values.
     public object? Value()
     {
         byte type = U8();
@@ -268,35 +260,28 @@ class TdsReader(byte[] data, int position)
         {
             case 0x26: // INTN
             case 0x6D: // FLTN
-            case 0x68: // BITN
             {
                 U8();
                 int length = U8();
                 if (length == 0) return null;
                 var bytes = Take(length);
-                if (type == 0x68) return bytes[0] != 0;
-                if (type == 0x6D) return length == 4 ? BinaryPrimitives.ReadSingleLittleEndian(bytes) : BinaryPrimitives.ReadDoubleLittleEndian(bytes);
-                return length switch { 1 => bytes[0], 2 => BinaryPrimitives.ReadInt16LittleEndian(bytes), 4 => BinaryPrimitives.ReadInt32LittleEndian(bytes), _ => (object)BinaryPrimitives.ReadInt64LittleEndian(bytes) };
+                return type == 0x6D ? BinaryPrimitives.ReadDoubleLittleEndian(bytes) : BinaryPrimitives.ReadInt32LittleEndian(bytes);
             }
             case 0xE7: // NVARCHAR
-            case 0xEF: // NCHAR
-            case 0xA7: // BIGVARCHAR
-            case 0xAF: // BIGCHAR
             {
                 int maxLength = U16();
                 Take(5); // collation
-                var encoding = type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.Latin1;
                 if (maxLength != 0xFFFF)
                 {
                     int length = U16();
-                    return length == 0xFFFF ? null : encoding.GetString(Take(length));
+                    return length == 0xFFFF ? null : Encoding.Unicode.GetString(Take(length));
                 }
                 // PLP (nvarchar(max)): total length, then chunks up to a zero-length one
                 ulong total = BinaryPrimitives.ReadUInt64LittleEndian(Take(8));
                 if (total == ulong.MaxValue) return null;
                 var text = new MemoryStream();
                 for (int chunk; (chunk = (int)BinaryPrimitives.ReadUInt32LittleEndian(Take(4))) != 0;) text.Write(Take(chunk));
-                return encoding.GetString(text.ToArray());
+                return Encoding.Unicode.GetString(text.ToArray());
             }
             default:
                 throw new FormatException("parameter type 0x" + type.ToString("X2") + " is not supported");
@@ -346,19 +331,18 @@ class TokenWriter
         t.U32(1);
     });
 
+    // The column types of the project's tables: int, numeric and float8 (sent as float), and the rest as nvarchar.
     static int Kind(Type type) =>
-        type == typeof(int) || type == typeof(short) || type == typeof(long) ? 1
-        : type == typeof(double) || type == typeof(float) || type == typeof(decimal) ? 2
-        : type == typeof(bool) ? 3
+        type == typeof(int) ? 1
+        : type == typeof(double) || type == typeof(decimal) ? 2
         : 0;
 
     public void TypeInfo(Type type)
     {
         switch (Kind(type))
         {
-            case 1: U8(0x26); U8(type == typeof(long) ? (byte)8 : (byte)4); break;
+            case 1: U8(0x26); U8(4); break;
             case 2: U8(0x6D); U8(8); break;
-            case 3: U8(0x68); U8(1); break;
             default: U8(0xE7); U16(8000); Bytes(TdsSession.Collation); break;
         }
     }
@@ -373,15 +357,11 @@ class TokenWriter
         }
         switch (kind)
         {
-            case 1:
-                if (type == typeof(long)) { U8(8); U64((ulong)(long)value); }
-                else { U8(4); U32((uint)Convert.ToInt32(value)); }
-                break;
+            case 1: U8(4); U32((uint)(int)value); break;
             case 2:
                 U8(8);
                 U64((ulong)BitConverter.DoubleToInt64Bits(Convert.ToDouble(value, CultureInfo.InvariantCulture)));
                 break;
-            case 3: U8(1); U8((bool)value ? (byte)1 : (byte)0); break;
             default:
                 var text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
                 var bytes = Encoding.Unicode.GetBytes(text.Length > 4000 ? text[..4000] : text);
