@@ -841,7 +841,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         }
         else
         {
-            Response.Redirect(strBuilder + "?DealerID=" + DealerID + "&SettingID=" + RingID + "&DiamondID=" + SelectedCenterStone + "&SettingSize=" + RingSize);
+            Response.Redirect(strBuilder + "?DealerID=" + DealerID + "&SettingID=" + RingID + "&DiamondID=" + SelectedCenterStone + (SelectedSideStone != string.Empty ? "&SideStoneID=" + SelectedSideStone : "") + "&SettingSize=" + RingSize);
         }
     }
 

@@ -72,6 +72,12 @@ public class PageTests
 
         Assert.Equal(302, (int)page.Response.StatusCode);
         Assert.Equal("https://store.example/cart.aspx?DealerID=1&SettingID=500&DiamondID=101&SettingSize=6", page.Response.Headers.Location?.ToString());
+
+        var sides = new PageClient();
+        await sides.Open("DealerID=1&" + Setting + "&DiamondID=103&Shape2=Round&Size2=0.5");
+        await sides.PostBack(PageClient.ImageButton("btnSelectCenterStone_Cart").Append(("hdnSelectedSides", "105")).ToArray());
+
+        Assert.Equal("https://store.example/cart.aspx?DealerID=1&SettingID=500&DiamondID=103&SideStoneID=105&SettingSize=6", sides.Response.Headers.Location?.ToString());
     }
 
     [Fact]
