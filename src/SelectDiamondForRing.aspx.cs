@@ -247,6 +247,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         string sideStoneTitle = string.Empty;
         if (!IsPostBack)
         {
+            SqlConnection conn = null;
             try
             {
 
@@ -269,7 +270,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 string strStyle = "";
                 string strCertOverride = "";
 
-                SqlConnection conn = new SqlConnection(Utils.ConnectionString);
+                conn = new SqlConnection(Utils.ConnectionString);
                 conn.Open();
 
                 // Load Dealer Info
@@ -522,6 +523,10 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
             }
             catch (Exception strMsg)
             {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
                 tblMessage.Visible = true;
                 tblContent.Visible = false;
                 Response.Write("<!-- Error in Page_Load " + strMsg.Message + " -->");
@@ -692,6 +697,8 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         }
         catch
         {
+            cmd.Connection.Close();
+            throw;
         }
         rdr.Close();
 
@@ -1036,8 +1043,11 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         }
         catch
         {
+            conn.Close();
+            throw;
         }
         rdr.Close();
+        conn.Close();
 
         #endregion "CERT STATEMENT"
 
