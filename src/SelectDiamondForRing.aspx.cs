@@ -880,10 +880,10 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         #region "CERT STATEMENT"
         string strShape2 = "'" + strShape + "'";
         string strCert1 = "";
-        string str56 = "Info/Contact";
+        string strLinkText = "Info/Contact";
         string strLinkURL = "DiamondLinkDetail.aspx";
         string strQueryString = "";
-        string strSortLinkString = "";
+        string strDealerCompany = "";
         bool bURL = false;
         string dSearch = "";
         string strCutGrade = GetCutGradeString(intCutGradeMin, intCutGradeMax);
@@ -928,7 +928,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
 
                 dSearch = rdr["DealerSearch"].ToString();
 
-                strSortLinkString = System.Convert.ToString(rdr["DealerCompany"]);
+                strDealerCompany = System.Convert.ToString(rdr["DealerCompany"]);
 
                 if (strShape == "")
                 {
@@ -955,7 +955,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 {
                     strCert1 = "";
                     string[] words = rdr["CertOverride"].ToString().Split('|');
-                    string str1 = "";
+                    string strCert2 = "";
                     bool bIncluded = false;
                     for (int index = 0; index < words.Length; index++)
                     {
@@ -1020,19 +1020,19 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                         if (words[index].StartsWith("-"))
                         {
                             bIncluded = true;
-                            str1 += " (CHARINDEX('" + words[index].Substring(1, (words[index].Length - 1)) + "', Certificate) = 0) AND ";
+                            strCert2 += " (CHARINDEX('" + words[index].Substring(1, (words[index].Length - 1)) + "', Certificate) = 0) AND ";
                         }
                     }
                     if (bIncluded)
                     {
-                        str1 = " AND (" + str1.Substring(0, str1.Length - 4) + ") ";
+                        strCert2 = " AND (" + strCert2.Substring(0, strCert2.Length - 4) + ") ";
                     }
-                    strCert1 += str1;
+                    strCert1 += strCert2;
                 }
 
                 if (System.Convert.ToString(rdr["SearchPageDetailLinkText"]) != "")
                 {
-                    str56 = System.Convert.ToString(rdr["SearchPageDetailLinkText"]);
+                    strLinkText = System.Convert.ToString(rdr["SearchPageDetailLinkText"]);
                 }
                 if (System.Convert.ToString(rdr["SearchPageDetailLinkURL"]) != "")
                 {
@@ -1051,11 +1051,11 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
 
         #endregion "CERT STATEMENT"
 
-        DataSet qq1 = new DataSet();
+        DataSet dsDiamonds;
 
         if(isFromSku && SKUNo != "")
         {
-            qq1 = SQLHelper.ExecuteDataset(
+            dsDiamonds = SQLHelper.ExecuteDataset(
                     SQLHelper.GetConnectionString,
                     CommandType.StoredProcedure,
                     spString,
@@ -1070,7 +1070,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         }
         else
         {
-            qq1 = SQLHelper.ExecuteDataset(
+            dsDiamonds = SQLHelper.ExecuteDataset(
                     SQLHelper.GetConnectionString,
                     CommandType.StoredProcedure,
                     spString,
@@ -1103,38 +1103,36 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         #region "SORT BY CUT GRADE"
         if (strCutGrade != string.Empty)
         {
-            qq1.Tables[0].DefaultView.RowFilter = "txtCutGrade IN ('" + strCutGrade.Replace(",", "','") + "') AND txtShape = 'round'";
-            DataTable dt1 = qq1.Tables[0].DefaultView.ToTable();
+            dsDiamonds.Tables[0].DefaultView.RowFilter = "txtCutGrade IN ('" + strCutGrade.Replace(",", "','") + "') AND txtShape = 'round'";
+            DataTable dt = dsDiamonds.Tables[0].DefaultView.ToTable();
 
-            qq1.Tables[0].DefaultView.RowFilter = "txtShape NOT IN ('round')";
-            DataTable dt2 = qq1.Tables[0].DefaultView.ToTable();
+            dsDiamonds.Tables[0].DefaultView.RowFilter = "txtShape NOT IN ('round')";
+            DataTable dt2 = dsDiamonds.Tables[0].DefaultView.ToTable();
 
-            DataTable dt = dt1;
             dt.Merge(dt2);
             dt.DefaultView.Sort = "InventoryOrder," + strOrderBy;
             dt = dt.DefaultView.ToTable();
 
-            qq1.Tables[0].Clear();
-            qq1.Tables[0].Merge(dt);
+            dsDiamonds.Tables[0].Clear();
+            dsDiamonds.Tables[0].Merge(dt);
         }
         #endregion "SORT BY CUT GRADE"
 
         #region "SORT BY FLUORESCENCE"
         if (strFlu != string.Empty)
         {
-            qq1.Tables[0].DefaultView.RowFilter = "txtFluorescence IN ('" + strFlu.Replace(",", "','") + "')";
-            DataTable dt1 = qq1.Tables[0].DefaultView.ToTable();
+            dsDiamonds.Tables[0].DefaultView.RowFilter = "txtFluorescence IN ('" + strFlu.Replace(",", "','") + "')";
+            DataTable dt = dsDiamonds.Tables[0].DefaultView.ToTable();
 
-            DataTable dt = dt1;
             dt.DefaultView.Sort = "InventoryOrder," + strOrderBy;
             dt = dt.DefaultView.ToTable();
 
-            qq1.Tables[0].Clear();
-            qq1.Tables[0].Merge(dt);
+            dsDiamonds.Tables[0].Clear();
+            dsDiamonds.Tables[0].Merge(dt);
         }
         #endregion "SORT BY FLUORESCENCE"
 
-        int myRecordCount = qq1.Tables[0].Rows.Count;
+        int myRecordCount = dsDiamonds.Tables[0].Rows.Count;
         DataTable dtResult = new DataTable();
 
         dtResult.Columns.Add("intDiamondId");
@@ -1183,87 +1181,87 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
             {
                 strQueryString = "";
                 string strStoneCount = "";
-                if (Convert.ToString(qq1.Tables[0].Rows[i]["Stones"]) == "" || Convert.ToString(qq1.Tables[0].Rows[i]["Stones"]) == "0")
+                if (Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Stones"]) == "" || Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Stones"]) == "0")
                 {
                     strStoneCount = "1";
                 }
                 else
                 {
-                    strStoneCount = Convert.ToString(qq1.Tables[0].Rows[i]["Stones"]);
+                    strStoneCount = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Stones"]);
                 }
 
                 if (bURL == false)
                 {
-                    strQueryString = "?DealerLink=" + DealerID + "&DID=" + Convert.ToString(qq1.Tables[0].Rows[i]["intDiamondId"]);
+                    strQueryString = "?DealerLink=" + DealerID + "&DID=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intDiamondId"]);
                 }
                 else
                 {
-                    strQueryString = "?GFDNO=" + Convert.ToString(qq1.Tables[0].Rows[i]["GFLinkID"]) + "&DealerLink=" + DealerID + "&DetailLink=" + Convert.ToString(qq1.Tables[0].Rows[i]["intDiamondId"]);
-                    strQueryString = strQueryString + "&stoneinventoryno=" + Convert.ToString(qq1.Tables[0].Rows[i]["intDiamondId"]);
-                    strQueryString = strQueryString + "&stonevendor=elmebex&stonecut=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtShape"]);
-                    strQueryString = strQueryString + "&stonesize=" + Convert.ToString(qq1.Tables[0].Rows[i]["fltCarat"]);
-                    strQueryString = strQueryString + "&stonecolor=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtColor"]);
-                    strQueryString = strQueryString + "&stoneclarity=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtClarity"]);
-                    strQueryString = strQueryString + "&stoneprice=" + Utils.N2D(qq1.Tables[0].Rows[i]["fltPrice"]).ToString("F0");
-                    strQueryString = strQueryString + "&stonecost=" + Convert.ToString(qq1.Tables[0].Rows[i]["RealPrice"]);
-                    strQueryString = strQueryString + "&stonecertificate=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtCertificate"]);
-                    strQueryString = strQueryString + "&stonedepth=" + Convert.ToString(qq1.Tables[0].Rows[i]["fltDepth"]);
-                    strQueryString = strQueryString + "&stonetablemeasure=" + Convert.ToString(qq1.Tables[0].Rows[i]["fltTable"]);
-                    strQueryString = strQueryString + "&stonecutgrade=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtCutGrade"]);
-                    strQueryString = strQueryString + "&stonepolish=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtPolish"]);
-                    strQueryString = strQueryString + "&stonegirdle=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtgridle"]);
-                    strQueryString = strQueryString + "&stoneculet=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtCulet"]);
-                    strQueryString = strQueryString + "&stonesymmetry=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtSymmetry"]);
-                    strQueryString = strQueryString + "&stoneflouresence=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtFluorescence"]);
-                    strQueryString = strQueryString + "&stonecrown=" + Convert.ToString(qq1.Tables[0].Rows[i]["fltCrown"]);
-                    strQueryString = strQueryString + "&stonepavilion=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtPavillion"]);
-                    strQueryString = strQueryString + "&stonemeasurements=" + Convert.ToString(qq1.Tables[0].Rows[i]["txtMeasurements"]);
-                    strQueryString = strQueryString + "&dealerstockno=" + Server.UrlEncode(Convert.ToString(qq1.Tables[0].Rows[i]["DealerInventoryNo"]));
-                    strQueryString = strQueryString + "&dealercompany=" + Server.UrlEncode(strSortLinkString);
+                    strQueryString = "?GFDNO=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["GFLinkID"]) + "&DealerLink=" + DealerID + "&DetailLink=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intDiamondId"]);
+                    strQueryString = strQueryString + "&stoneinventoryno=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intDiamondId"]);
+                    strQueryString = strQueryString + "&stonevendor=elmebex&stonecut=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtShape"]);
+                    strQueryString = strQueryString + "&stonesize=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["fltCarat"]);
+                    strQueryString = strQueryString + "&stonecolor=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtColor"]);
+                    strQueryString = strQueryString + "&stoneclarity=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtClarity"]);
+                    strQueryString = strQueryString + "&stoneprice=" + Utils.N2D(dsDiamonds.Tables[0].Rows[i]["fltPrice"]).ToString("F0");
+                    strQueryString = strQueryString + "&stonecost=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["RealPrice"]);
+                    strQueryString = strQueryString + "&stonecertificate=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCertificate"]);
+                    strQueryString = strQueryString + "&stonedepth=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["fltDepth"]);
+                    strQueryString = strQueryString + "&stonetablemeasure=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["fltTable"]);
+                    strQueryString = strQueryString + "&stonecutgrade=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCutGrade"]);
+                    strQueryString = strQueryString + "&stonepolish=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtPolish"]);
+                    strQueryString = strQueryString + "&stonegirdle=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtgridle"]);
+                    strQueryString = strQueryString + "&stoneculet=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCulet"]);
+                    strQueryString = strQueryString + "&stonesymmetry=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtSymmetry"]);
+                    strQueryString = strQueryString + "&stoneflouresence=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtFluorescence"]);
+                    strQueryString = strQueryString + "&stonecrown=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["fltCrown"]);
+                    strQueryString = strQueryString + "&stonepavilion=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtPavillion"]);
+                    strQueryString = strQueryString + "&stonemeasurements=" + Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtMeasurements"]);
+                    strQueryString = strQueryString + "&dealerstockno=" + Server.UrlEncode(Convert.ToString(dsDiamonds.Tables[0].Rows[i]["DealerInventoryNo"]));
+                    strQueryString = strQueryString + "&dealercompany=" + Server.UrlEncode(strDealerCompany);
                     strQueryString = strQueryString + "&stonecount=" + strStoneCount;
-                    strQueryString = strQueryString + "&stonecomments=" + Server.UrlEncode(Convert.ToString(qq1.Tables[0].Rows[i]["Comments"]));
+                    strQueryString = strQueryString + "&stonecomments=" + Server.UrlEncode(Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Comments"]));
                     strQueryString = strQueryString + "&offset=0";
-                    strQueryString = strQueryString + "&manuid=" + Utils.N2E(qq1.Tables[0].Rows[i]["DealerId"]);
-                    strQueryString = strQueryString + "&certlink=" + Server.UrlEncode(Utils.N2E(qq1.Tables[0].Rows[i]["CertLink"]));
+                    strQueryString = strQueryString + "&manuid=" + Utils.N2E(dsDiamonds.Tables[0].Rows[i]["DealerId"]);
+                    strQueryString = strQueryString + "&certlink=" + Server.UrlEncode(Utils.N2E(dsDiamonds.Tables[0].Rows[i]["CertLink"]));
                 }
 
                 DataRow dr = dtResult.NewRow();
 
-                dr["intDiamondId"] = Convert.ToString(qq1.Tables[0].Rows[i]["intDiamondId"]);
-                dr["txtStockNo"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtStockNo"]);
-                dr["txtShape"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtShape"]);
-                dr["fltCarat"] = qq1.Tables[0].Rows[i]["fltCarat"];
-                dr["txtColor"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtColor"]);
-                dr["txtClarity"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtClarity"]);
-                dr["fltPrice"] = Utils.N2D(qq1.Tables[0].Rows[i]["fltPrice"]).ToString("F0");
-                dr["txtCertificate"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtCertificate"]);
-                dr["fltDepth"] = qq1.Tables[0].Rows[i]["fltDepth"];
-                dr["fltTable"] = qq1.Tables[0].Rows[i]["fltTable"];
-                dr["txtgridle"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtgridle"]);
-                dr["txtCulet"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtCulet"]);
-                dr["txtPolish"] = SetSymmentryText(Convert.ToString(qq1.Tables[0].Rows[i]["txtPolish"]));
-                dr["txtSymmetry"] = SetSymmentryText(Convert.ToString(qq1.Tables[0].Rows[i]["txtSymmetry"]));
-                dr["txtFluorescence"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtFluorescence"]);
-                dr["fltCrown"] = Convert.ToString(qq1.Tables[0].Rows[i]["fltCrown"]);
-                dr["txtPavillion"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtPavillion"]);
-                dr["txtMeasurements"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtMeasurements"]);
-                dr["intClarityPriority"] = Convert.ToString(qq1.Tables[0].Rows[i]["intClarityPriority"]);
-                dr["intColorPriority"] = Convert.ToString(qq1.Tables[0].Rows[i]["intColorPriority"]);
-                dr["CERTLINK"] = Convert.ToString(qq1.Tables[0].Rows[i]["CERTLINK"]);
-                dr["DealerID"] = Convert.ToString(qq1.Tables[0].Rows[i]["DealerID"]);
-                dr["RealPrice"] = Convert.ToString(qq1.Tables[0].Rows[i]["RealPrice"]);
-                dr["DealerInventoryNo"] = Convert.ToString(qq1.Tables[0].Rows[i]["DealerInventoryNo"]);
-                dr["GFLinkID"] = Convert.ToString(qq1.Tables[0].Rows[i]["GFLinkID"]);
-                dr["Stones"] = Convert.ToString(qq1.Tables[0].Rows[i]["Stones"]);
-                dr["Comments"] = Convert.ToString(qq1.Tables[0].Rows[i]["Comments"]);
+                dr["intDiamondId"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intDiamondId"]);
+                dr["txtStockNo"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtStockNo"]);
+                dr["txtShape"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtShape"]);
+                dr["fltCarat"] = dsDiamonds.Tables[0].Rows[i]["fltCarat"];
+                dr["txtColor"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtColor"]);
+                dr["txtClarity"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtClarity"]);
+                dr["fltPrice"] = Utils.N2D(dsDiamonds.Tables[0].Rows[i]["fltPrice"]).ToString("F0");
+                dr["txtCertificate"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCertificate"]);
+                dr["fltDepth"] = dsDiamonds.Tables[0].Rows[i]["fltDepth"];
+                dr["fltTable"] = dsDiamonds.Tables[0].Rows[i]["fltTable"];
+                dr["txtgridle"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtgridle"]);
+                dr["txtCulet"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCulet"]);
+                dr["txtPolish"] = SetSymmentryText(Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtPolish"]));
+                dr["txtSymmetry"] = SetSymmentryText(Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtSymmetry"]));
+                dr["txtFluorescence"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtFluorescence"]);
+                dr["fltCrown"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["fltCrown"]);
+                dr["txtPavillion"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtPavillion"]);
+                dr["txtMeasurements"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtMeasurements"]);
+                dr["intClarityPriority"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intClarityPriority"]);
+                dr["intColorPriority"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intColorPriority"]);
+                dr["CERTLINK"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["CERTLINK"]);
+                dr["DealerID"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["DealerID"]);
+                dr["RealPrice"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["RealPrice"]);
+                dr["DealerInventoryNo"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["DealerInventoryNo"]);
+                dr["GFLinkID"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["GFLinkID"]);
+                dr["Stones"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Stones"]);
+                dr["Comments"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["Comments"]);
                 dr["intOptimize"] = intOptimize;
                 dr["sr_id"] = rowCount;
                 dr["intTotalRecords"] = myRecordCount;
-                dr["DetailLinkText"] = str56;
+                dr["DetailLinkText"] = strLinkText;
                 dr["DetailLinkURL"] = strLinkURL;
                 dr["QueryStringValues"] = strQueryString;
-                dr["txtCutGrade"] = Convert.ToString(qq1.Tables[0].Rows[i]["txtCutGrade"]);
-                if (htCompare.ContainsKey(Convert.ToString(qq1.Tables[0].Rows[i]["intDiamondId"])))
+                dr["txtCutGrade"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["txtCutGrade"]);
+                if (htCompare.ContainsKey(Convert.ToString(dsDiamonds.Tables[0].Rows[i]["intDiamondId"])))
                 {
                     dr["isCompared"] = "1";
                 }
@@ -1272,7 +1270,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                     dr["isCompared"] = "0";
                 }
 
-                dr["CertificateNo"] = Convert.ToString(qq1.Tables[0].Rows[i]["CertificateNo"]);
+                dr["CertificateNo"] = Convert.ToString(dsDiamonds.Tables[0].Rows[i]["CertificateNo"]);
 
                 dtResult.Rows.Add(dr);
             }
