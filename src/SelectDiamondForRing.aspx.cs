@@ -244,7 +244,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
     {
         Utility.RegisterTypeForAjax(typeof(dealerid_display_SelectDiamondForRing));
 
-        string sideStoneTitle = string.Empty;
+        string strClientScript = string.Empty;
         if (!IsPostBack)
         {
             SqlConnection conn = null;
@@ -261,10 +261,10 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 Size2 = Request.QueryString["Size2"];
                 Shape2 = Request.QueryString["Shape2"];
 
-                if (string.IsNullOrEmpty(Shape2) || string.IsNullOrEmpty(Size2) || Utils.N2E(Shape2) == "%" || Utils.N2D(Size2) == 0)
+                if (string.IsNullOrEmpty(Shape2) || string.IsNullOrEmpty(Size2) || Shape2 == "%" || Utils.N2D(Size2) == 0)
                 {
-                    sideStoneTitle = "IsSideStones=false;";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "SideStonesStr", sideStoneTitle, true);
+                    strClientScript = "IsSideStones=false;";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "SideStonesStr", strClientScript, true);
                 }
 
                 string strStyle = "";
@@ -280,9 +280,6 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 SqlDataReader rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
-                    Convert.ToString(rdr["SearchSortName"]);
-                    Convert.ToString(rdr["SearchSortOrder"]);
-                    
                     strStyle = "";
 
                     strStyle = strStyle + "body { background-color: " + rdr["BackGroundColor"] + ";}";
@@ -306,10 +303,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                     strStyle = strStyle + ".activegriditem { FONT: 8.5pt Verdana, Arial, Helvetica, sans-serif; COLOR: " + rdr["TextColor"] + "; }";
                     strStyle = strStyle + ".boldgriditem { FONT: bold 8pt Verdana, Arial, Helvetica, sans-serif; COLOR: " + rdr["TextColor"] + "; }";
 
-                    string ShapeOverride = rdr["ShapeOverride"].ToString();
                     strCertOverride = rdr["CertOverride"].ToString();
-
-                    string strLogoString = rdr["MarkUpMethod"].ToString();
                     HasLink = Utils.N2E(rdr["HasLink"]);
                     GFLINKDisplay = Utils.N2Z(rdr["GFLINKDisplay"]);
                     Ecomm = Utils.N2Z(rdr["Ecommerce"]);
@@ -471,57 +465,57 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                     lblCenterTitle.Text = "YOUR SELECTED CENTER STONE";
                     imgSelectStoneTitle.ImageUrl = "images/selectsidestones.gif";
 
-                    sideStoneTitle = "Shape='" + JsStringEncode(Shape2) + "';";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", sideStoneTitle, true);
+                    strClientScript = "Shape='" + JsStringEncode(Shape2) + "';";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", strClientScript, true);
 
 
-                    sideStoneTitle = "PairCode=3;";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "pairStr", sideStoneTitle, true);
+                    strClientScript = "PairCode=3;";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "pairStr", strClientScript, true);
 
                     if (!string.IsNullOrEmpty(SideStoneMinCarat))
                     {
-                        sideStoneTitle = "InitialCaratMin=" + SideStoneMinCarat + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", sideStoneTitle, true);
+                        strClientScript = "InitialCaratMin=" + SideStoneMinCarat + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", strClientScript, true);
                     }
 
                     if (!string.IsNullOrEmpty(SideStoneMaxCarat))
                     {
-                        sideStoneTitle = "InitialCaratMax=" + SideStoneMaxCarat + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", sideStoneTitle, true);
+                        strClientScript = "InitialCaratMax=" + SideStoneMaxCarat + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", strClientScript, true);
                     }
 
                     if (!string.IsNullOrEmpty(Size2))
                     {
-                        sideStoneTitle = "CaratMin=" + (Utils.N2D(Size2) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size2) + 0.25) + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "carat2Str", sideStoneTitle, true);
+                        strClientScript = "CaratMin=" + (Utils.N2D(Size2) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size2) + 0.25) + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "carat2Str", strClientScript, true);
                     }
 
                 }
                 else
                 {
-                    sideStoneTitle = "Shape='" + JsStringEncode(Shape) + "';";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", sideStoneTitle, true);
+                    strClientScript = "Shape='" + JsStringEncode(Shape) + "';";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", strClientScript, true);
 
                     if (!string.IsNullOrEmpty(StoneMinCarat))
                     {
-                        sideStoneTitle = "InitialCaratMin=" + StoneMinCarat + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", sideStoneTitle, true);
+                        strClientScript = "InitialCaratMin=" + StoneMinCarat + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", strClientScript, true);
                     }
 
                     if (!string.IsNullOrEmpty(StoneMaxCarat))
                     {
-                        sideStoneTitle = "InitialCaratMax=" + StoneMaxCarat + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", sideStoneTitle, true);
+                        strClientScript = "InitialCaratMax=" + StoneMaxCarat + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", strClientScript, true);
                     }
 
                     if (!string.IsNullOrEmpty(Size1))
                     {
-                        sideStoneTitle = "CaratMin=" + (Utils.N2D(Size1) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size1) + 0.25) + ";";
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "caratStr", sideStoneTitle, true);
+                        strClientScript = "CaratMin=" + (Utils.N2D(Size1) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size1) + 0.25) + ";";
+                        ClientScript.RegisterClientScriptBlock(this.GetType(), "caratStr", strClientScript, true);
                     }
                 }
             }
-            catch (Exception strMsg)
+            catch (Exception ex)
             {
                 if (conn != null)
                 {
@@ -529,7 +523,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 }
                 tblMessage.Visible = true;
                 tblContent.Visible = false;
-                Response.Write("<!-- Error in Page_Load " + strMsg.Message + " -->");
+                Response.Write("<!-- Error in Page_Load " + ex.Message + " -->");
             }
         }
 
@@ -727,10 +721,10 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
     {
         try
         {
-            string str = hdnSelectedSides.Value;
-            if (!string.IsNullOrEmpty(str))
+            string strSelectedId = hdnSelectedSides.Value;
+            if (!string.IsNullOrEmpty(strSelectedId))
             {
-                DataTable dt = LoadDiamonds(str);
+                DataTable dt = LoadDiamonds(strSelectedId);
                 if (dt.Rows.Count > 0)
                 {
                     string strTemp = string.Empty;
@@ -764,28 +758,28 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 lblCenterTitle.Text = "YOUR SELECTED CENTER STONE";
                 imgSelectStoneTitle.ImageUrl = "images/selectsidestones.gif";
 
-                string sideStoneTitle = "Shape='" + JsStringEncode(Shape2) + "';";
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", sideStoneTitle, true);
+                string strClientScript = "Shape='" + JsStringEncode(Shape2) + "';";
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "shapeStr", strClientScript, true);
 
-                sideStoneTitle = "PairCode=3;";
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "pairStr", sideStoneTitle, true);
+                strClientScript = "PairCode=3;";
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "pairStr", strClientScript, true);
 
                 if (!string.IsNullOrEmpty(SideStoneMinCarat))
                 {
-                    sideStoneTitle = "InitialCaratMin=" + SideStoneMinCarat + ";";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", sideStoneTitle, true);
+                    strClientScript = "InitialCaratMin=" + SideStoneMinCarat + ";";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "mincaratStr", strClientScript, true);
                 }
 
                 if (!string.IsNullOrEmpty(SideStoneMaxCarat))
                 {
-                    sideStoneTitle = "InitialCaratMax=" + SideStoneMaxCarat + ";";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", sideStoneTitle, true);
+                    strClientScript = "InitialCaratMax=" + SideStoneMaxCarat + ";";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "maxcaratStr", strClientScript, true);
                 }
 
                 if (!string.IsNullOrEmpty(Size2))
                 {
-                    sideStoneTitle = "CaratMin=" + (Utils.N2D(Size2) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size2) + 0.25) + ";";
-                    ClientScript.RegisterClientScriptBlock(this.GetType(), "carat2Str", sideStoneTitle, true);
+                    strClientScript = "CaratMin=" + (Utils.N2D(Size2) - 0.25) + ";" + "CaratMax=" + (Utils.N2D(Size2) + 0.25) + ";";
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "carat2Str", strClientScript, true);
                 }
             }
             else
@@ -805,10 +799,10 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
 
     protected void btnSelectCenterStone_Cart_Click(object sender, ImageClickEventArgs e)
     {
-        string strBuilder = "";
+        string strCartURL = "";
         try
         {
-            if (!string.IsNullOrEmpty(Shape2) && !string.IsNullOrEmpty(Size2) && Utils.N2E(Shape2) != "%" && Utils.N2D(Size2) != 0)
+            if (!string.IsNullOrEmpty(Shape2) && !string.IsNullOrEmpty(Size2) && Shape2 != "%" && Utils.N2D(Size2) != 0)
             {
                 if (hdnSelectedSides.Value != string.Empty)
                 {
@@ -823,7 +817,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
                 }
             }
         
-            strBuilder = Convert.ToString(SQLHelper.ExecuteScalar(SQLHelper.GetConnection(),
+            strCartURL = Convert.ToString(SQLHelper.ExecuteScalar(SQLHelper.GetConnection(),
                                                 CommandType.StoredProcedure,
                                                 "RingBuilderProperties_Select",
                                                 new SqlParameter("@DealerId", Convert.ToInt32(DealerID))
@@ -835,7 +829,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
             tblContent.Visible = false;
             Response.Write("<!-- Error in btnSelectCenterStone_Cart_Click " + ex.Message + " -->");
         }
-        if(strBuilder == "")
+        if(strCartURL == "")
         {
             if (SelectedSideStone != string.Empty)
             {
@@ -848,7 +842,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         }
         else
         {
-            Response.Redirect(strBuilder + "?DealerID=" + DealerID + "&SettingID=" + RingID + "&DiamondID=" + SelectedCenterStone + (SelectedSideStone != string.Empty ? "&SideStoneID=" + SelectedSideStone : "") + "&SettingSize=" + RingSize);
+            Response.Redirect(strCartURL + "?DealerID=" + DealerID + "&SettingID=" + RingID + "&DiamondID=" + SelectedCenterStone + (SelectedSideStone != string.Empty ? "&SideStoneID=" + SelectedSideStone : "") + "&SettingSize=" + RingSize);
         }
     }
 
