@@ -1292,32 +1292,32 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
 
     protected void btnCompare_Click(object sender, EventArgs e)
     {
-        Hashtable ht1 = new Hashtable();
-        Hashtable ht2 = new Hashtable();
-        string str = string.Empty;
+        Hashtable htStored = new Hashtable();
+        Hashtable htCompared = new Hashtable();
+        string strCompareIds = string.Empty;
         if (Request["chkCompare"] != null)
         {
-            str = Convert.ToString(Request["chkCompare"]);
+            strCompareIds = Request["chkCompare"];
             if (Request.Cookies["ckIDs"] != null)
             {
-                ht1 = GetHashTable(Request.Cookies["ckIDs"]);
+                htStored = GetHashTable(Request.Cookies["ckIDs"]);
             }
 
-            string[] sp = str.Split(',');
-            for (int i = 0; i < sp.Length; i++)
+            string[] ids = strCompareIds.Split(',');
+            for (int i = 0; i < ids.Length; i++)
             {
-                if (!ht1.ContainsKey(sp[i]))
+                if (!htStored.ContainsKey(ids[i]))
                 {
-                    ht2.Add(sp[i].ToString(), DateTime.Today.ToString("MM/dd/yyyy"));
+                    htCompared.Add(ids[i], DateTime.Today.ToString("MM/dd/yyyy"));
                 }
                 else
                 {
-                    ht2.Add(sp[i].ToString(), ht1[sp[i]].ToString());
+                    htCompared.Add(ids[i], htStored[ids[i]].ToString());
                 }
             }
 
-            Session["ckIDs"] = ht2;
-            SaveHashtableInCookie(ht2);
+            Session["ckIDs"] = htCompared;
+            SaveHashtableInCookie(htCompared);
 
             Response.Redirect("CompareDiamond.aspx?hdnDealerId=" + Request["hdnDealerId"] + "&chkCompare=" + Request["chkCompare"]);
         }
