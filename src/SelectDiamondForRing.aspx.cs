@@ -895,7 +895,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         cmd.Parameters.AddWithValue("@DealerID", DealerID);
         SqlDataReader rdr = cmd.ExecuteReader();
 
-        //'BUILD CERT SQL
+        // BUILD CERT SQL
         strCert1 = "";
         string spString = "proc_GetDiamondsForDiamondLinksBySize";
         
@@ -903,7 +903,7 @@ public partial class dealerid_display_SelectDiamondForRing : System.Web.UI.Page,
         {
             while (rdr.Read())
             {
-                //'BUILD SPROC LIST
+                // BUILD SPROC LIST
                 if (rdr["MarkUpMethod"].ToString() != "")
                 {
                     if (rdr["MarkUpMethod"].ToString() == "price")
